@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Updater.Helpers;
 using Updater.Helpers.Exceptions;
+using Requests = Updater.Helpers.Requests;
 
 namespace Updater
 {

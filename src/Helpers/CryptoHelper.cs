@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using System.Text;
 
 namespace Updater.Helpers
 {
@@ -21,9 +22,25 @@ namespace Updater.Helpers
             using (var md5 = MD5.Create())
             using (var stream = File.OpenRead(filename))
             {
-                var hash = md5.ComputeHash(stream);
-                return BitConverter.ToString(hash).Replace("-", string.Empty).ToLowerInvariant();
+                return ToHex(md5.ComputeHash(stream));
             }
+        }
+
+        /// <summary>
+        /// Id of this device, computed from the machine's name
+        /// </summary>
+        /// <returns>md5 hash of the machine's name</returns>
+        public static string GetDeviceUUID()
+        {
+            using (var md5 = MD5.Create())
+            {
+                return ToHex(md5.ComputeHash(Encoding.UTF8.GetBytes(Environment.MachineName)));
+            }
+        }
+
+        private static string ToHex(byte[] hash)
+        {
+            return BitConverter.ToString(hash).Replace("-", string.Empty).ToLowerInvariant();
         }
 
     }
