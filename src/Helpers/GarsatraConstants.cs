@@ -5,10 +5,10 @@ namespace Updater.Helpers
 		/// <summary>
 		/// The trailing slash is required because request paths are appended directly.
 		/// </summary>
-		public const string UpdateApiDomain = "https://static.garsatra.com/updater/";
+		public static string UpdateApiDomain => Properties.Settings.Default.UpdateApiDomain;
 		/// <summary>
 		/// No trailing slash; PingRequest adds "/ping" itself.
 		/// </summary>
-		public const string ApiDomain = "https://api.garsatra.com";        
+		public static string ApiDomain => Properties.Settings.Default.ApiDomain;
 	}
 }

@@ -12,5 +12,23 @@ namespace Updater.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://static.garsatra.com/updater/")]
+        public string UpdateApiDomain {
+            get {
+                return ((string)(this["UpdateApiDomain"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://api.garsatra.com")]
+        public string ApiDomain {
+            get {
+                return ((string)(this["ApiDomain"]));
+            }
+        }
     }
 }
