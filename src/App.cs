@@ -102,6 +102,8 @@ namespace Updater
             {
                 LogManager.SendError(err);
             }
+
+            Shutdown();
         }
 
         private void Handle_UnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
