@@ -207,6 +207,13 @@ namespace Updater
                 arguments += " /noautostart";
             }
 
+            if (_forceUpdate)
+            {
+                arguments += " /forceupdate";
+            }
+
+            arguments += " /channel \"" + _channel + "\"";
+
             var filePath = CombineInside(_updaterPath, updater.Filename);
             if (File.Exists(filePath))
             {
@@ -229,6 +236,7 @@ namespace Updater
                 }
             }
 
+            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
             using (var wc = new WebClient())
             {
                 wc.DownloadFile(updater.Url, filePath);
@@ -772,7 +780,7 @@ namespace Updater
                                     SendNotification();
                                 }
 
-                                shouldRunGarsatra = true;
+                                shouldRunGarsatra = !_noAutoStart;
                             }
 
                             foreach (var item in response.Items)
