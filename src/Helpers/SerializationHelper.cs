@@ -79,8 +79,8 @@ namespace Updater.Helpers
 			}
 			finally
 			{
-				stringWriter.Close();
 				writer?.Close();
+				stringWriter.Close();
 			}
 			return stringWriter.ToString();
 		}

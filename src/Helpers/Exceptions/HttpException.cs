@@ -25,6 +25,7 @@ namespace Updater.Helpers.Exceptions
 
         protected HttpException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
+            StatusCode = (HttpStatusCode)info.GetValue(nameof(StatusCode), typeof(HttpStatusCode));
         }
 
         /// <summary>

@@ -40,8 +40,8 @@ namespace Updater.Helpers.Requests
 			catch (Exception ex)
 			{
 				// Other failures, including the cancellation from the timeout, become a
-				// TransportException with the same message.
-				throw new TransportException(ex.Message);
+				// TransportException with the same message that wraps the original.
+				throw new TransportException(ex.Message, ex);
 			}
 		}
 
