@@ -122,18 +122,18 @@ namespace Updater.Helpers
 		{
 			// Expects userSettings/<settingsName>/setting elements with a name attribute and a
 			// value child. Missing userSettings returns null.
-			var sftp = element.Element("userSettings")?.Elements(settingsName).Elements("setting");
+			var settings = element.Element("userSettings")?.Elements(settingsName).Elements("setting");
 		    // Requested names with no matching setting map to null; the first setting with a
 		    // matching name wins; duplicate requested names make ToDictionary throw.
-		    return sftp != null ? values.ToDictionary(value => value, value => sftp.FirstOrDefault(x => x.Attribute("name")?.Value == value)?.Element("value")?.Value) : null;
+		    return settings != null ? values.ToDictionary(value => value, value => settings.FirstOrDefault(x => x.Attribute("name")?.Value == value)?.Element("value")?.Value) : null;
 		}
 
 		public static T GetValuesFromXml<T>(XElement element, string settingsName, string property)
 		{
-		    var sftp = element.Element("userSettings")?.Elements(settingsName).Elements("setting");
+		    var settings = element.Element("userSettings")?.Elements(settingsName).Elements("setting");
 		    // Deserializes the first child node of the value element. A missing setting gives
 		    // default(T).
-		    return sftp != null ? XmlToObject<T>(sftp.FirstOrDefault(x => x.Attribute("name")?.Value == property)?.Element("value")?.FirstNode) : default(T);
+		    return settings != null ? XmlToObject<T>(settings.FirstOrDefault(x => x.Attribute("name")?.Value == property)?.Element("value")?.FirstNode) : default(T);
 		}
 	}
 }
