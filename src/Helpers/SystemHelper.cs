@@ -13,7 +13,7 @@ namespace Updater.Helpers
             {
                 // A missing key or Release value converts to 0, which the check below rejects by
                 // throwing.
-                return CheckFor45DotVersion(Convert.ToInt32(ndpKey?.GetValue("Release")));
+                return CheckFor45PlusVersion(Convert.ToInt32(ndpKey?.GetValue("Release")));
             }
         }
 
@@ -22,7 +22,7 @@ namespace Updater.Helpers
         /// however you should always compile your code on newer versions of
         /// the framework to ensure your app works the same.
         /// </summary>
-        private static Version CheckFor45DotVersion(int releaseKey)
+        private static Version CheckFor45PlusVersion(int releaseKey)
         {
             // Thresholds run from highest to lowest, so the first match is the newest version
             // whose minimum release is met.
