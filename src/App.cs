@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -29,7 +30,7 @@ namespace Updater
         private bool _quiet;
         private bool _fromInstaller;
         private bool _noAutoStart;
-        private readonly string[] _ignoreList = new string[1] { "App/Garsatra.exe.config" };
+        private readonly string[] _ignoreList = new[] { "App/Garsatra.exe.config" };
 
         protected override async void OnStartup(StartupEventArgs e)
         {
@@ -430,7 +431,7 @@ namespace Updater
             }
         }
 
-        private void DoAction(UpdaterItem item, System.Collections.Generic.IEnumerable<string> ignoreList)
+        private void DoAction(UpdaterItem item, IEnumerable<string> ignoreList)
         {
             if (GetAction(item.Action) == UpdaterActions.AddFile)
             {
@@ -454,8 +455,7 @@ namespace Updater
                     {
                         if (_useIgnoreList)
                         {
-                            var match = ignoreList.Contains(item.Filename);
-                            if (match)
+                            if (ignoreList.Contains(item.Filename))
                             {
                                 return;
                             }
@@ -504,7 +504,7 @@ namespace Updater
             }
         }
 
-        private bool NeedRestart(UpdaterItem item, System.Collections.Generic.IEnumerable<string> ignoreList)
+        private bool NeedRestart(UpdaterItem item, IEnumerable<string> ignoreList)
         {
             if (GetAction(item.Action) == UpdaterActions.AddFile)
             {
@@ -523,8 +523,7 @@ namespace Updater
 
                 if (File.Exists(filePath))
                 {
-                    var match = ignoreList.Contains(item.Filename);
-                    if (match)
+                    if (ignoreList.Contains(item.Filename))
                     {
                         return false;
                     }
@@ -560,7 +559,7 @@ namespace Updater
             return false;
         }
 
-        private void WriteLocalHashes(System.Collections.Generic.IEnumerable<UpdaterItem> items, System.Collections.Generic.IEnumerable<string> ignoreList)
+        private void WriteLocalHashes(IEnumerable<UpdaterItem> items, IEnumerable<string> ignoreList)
         {
             var hashes = items
                 .Where(item => GetAction(item.Action) == UpdaterActions.AddFile)
@@ -757,8 +756,7 @@ namespace Updater
                 var path = Path.Combine(_appPath, "Garsatra.Library.dll");
                 if (File.Exists(path))
                 {
-                    var build = string.Empty;
-                    build = FileVersionInfo.GetVersionInfo(path).FileVersion;
+                    var build = FileVersionInfo.GetVersionInfo(path).FileVersion;
                     try
                     {
                         await IntegrityCheck(forceUpdate, build, accessToken);
