@@ -570,8 +570,8 @@ namespace Updater
 
         private async Task DownloadBuild(bool forceUpdate, string accessToken = null)
         {
-            var stream = await Requests.GetFullReleaseRequest.Send(_channel, null, accessToken);
-            var response = JsonConvert.DeserializeObject<UpdaterResponse>(stream);
+            var json = await Requests.GetFullReleaseRequest.Send(_channel, null, accessToken);
+            var response = JsonConvert.DeserializeObject<UpdaterResponse>(json);
             if (!Directory.Exists(_appPath))
             {
                 try
@@ -717,8 +717,8 @@ namespace Updater
         private async Task SelfUpdateCheck(string accessToken = null)
         {
             DeleteBackup();
-            var stream = await Requests.SelfUpdateRequest.Send(accessToken);
-            var response = JsonConvert.DeserializeObject<UpdaterResponse>(stream);
+            var json = await Requests.SelfUpdateRequest.Send(accessToken);
+            var response = JsonConvert.DeserializeObject<UpdaterResponse>(json);
             if (response.Items.Count > 0)
             {
                 var serverUpdater = response.Items.FirstOrDefault();
@@ -760,10 +760,10 @@ namespace Updater
                     try
                     {
                         await IntegrityCheck(forceUpdate, build, accessToken);
-                        var stream = await Requests.GetDiffUpdateRequest.Send(build, accessToken);
+                        var json = await Requests.GetDiffUpdateRequest.Send(build, accessToken);
                         try
                         {
-                            var response = JsonConvert.DeserializeObject<UpdaterResponse>(stream);
+                            var response = JsonConvert.DeserializeObject<UpdaterResponse>(json);
                             var shouldWriteForceFlag = false;
                             var shouldRunGarsatra = false;
                             if (response.Items.Count > 0)
